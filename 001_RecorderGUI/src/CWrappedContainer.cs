@@ -243,6 +243,52 @@ namespace RecorderGUI
 			return false;
 		}
 
+		/// <summary>
+		/// Key, expiry, version, validation status and serial, comma-separated; empty without a card.
+		/// </summary>
+		public unsafe string GetLicenseInfoString()
+		{
+			CDeviceContainer* pContainer = m_pContainer;
+			if (pContainer != null)
+			{
+				return NativeMethods.DeviceContainer_GetLicenseInfoString(pContainer);
+			}
+			return "";
+		}
+
+		public unsafe int AuthorizeKey(string strKey)
+		{
+			CDeviceContainer* pContainer = m_pContainer;
+			if (pContainer != null)
+			{
+				return NativeMethods.DeviceContainer_AuthorizeKey(pContainer, strKey);
+			}
+			// 2 is AUTHORIZATION_WRONG_CARD: without a card no key is accepted.
+			return 2;
+		}
+
+		~CWrappedContainer()
+		{
+			Dispose(disposing: false);
+		}
+
+		private void ReleaseManagedResources()
+		{
+			ReleaseUnmanagedResources();
+		}
+
+		/// <summary>
+		/// Frees the native block once; later calls find m_pContainer null.
+		/// </summary>
+		private unsafe void ReleaseUnmanagedResources()
+		{
+			if (m_pContainer != null)
+			{
+				NativeMethods.OperatorDelete((void*)m_pContainer);
+				m_pContainer = null;
+			}
+		}
+
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
