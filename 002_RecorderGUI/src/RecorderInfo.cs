@@ -62,7 +62,7 @@ namespace RecorderGUI
         public String Filename
         {
             get { return m_strFilename; }
-            set { m_strFilename = value; OnPropertyChanged("FileName"); }
+            set { m_strFilename = value; OnPropertyChanged("Filename"); }
         }
 
         public string Input
