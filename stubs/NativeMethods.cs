@@ -79,10 +79,7 @@ namespace RecorderGUI
 
         public static void DeviceContainer_SetShiftFrequency(CDeviceContainer* pContainer, double dShiftFrequency)
         {
-            if (pContainer != null)
-            {
-                pContainer->m_dShiftFrequency = dShiftFrequency;
-            }
+            pContainer->m_dShiftFrequency = dShiftFrequency;
         }
 
         public static bool DeviceContainer_OpenInput(CDeviceContainer* pContainer, short Input, short TotalInputActive, double Gain, double Translation, double Bandwidth, double Als)

@@ -77,7 +77,11 @@ namespace RecorderGUI
 
 		public unsafe void SetShiftFrequency(double dShiftFrequency)
 		{
-			NativeMethods.DeviceContainer_SetShiftFrequency(m_pContainer, dShiftFrequency);
+			CDeviceContainer* pContainer = m_pContainer;
+			if (pContainer != null)
+			{
+				NativeMethods.DeviceContainer_SetShiftFrequency(pContainer, dShiftFrequency);
+			}
 		}
 
 		public short GetNoOfDevice()
