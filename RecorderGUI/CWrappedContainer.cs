@@ -30,22 +30,22 @@ namespace RecorderGUI
 			{
 				// Raw 64-byte block from native operator new. Its contents stay uninitialized
 				// until the fields below are cleared and the native constructor runs on it.
-				CDeviceContainer* ptr = (CDeviceContainer*)NativeMethods.OperatorNew(64u);
-				bool constructed = false;
+				CDeviceContainer* pBlock = (CDeviceContainer*)NativeMethods.OperatorNew(64u);
+				bool bConstructed = false;
 				try
 				{
-					if (ptr != null)
+					if (pBlock != null)
 					{
 						// Thread and device flags are zeroed before construction, so the native
 						// constructor starts from known values rather than leftover heap bytes.
-						CThreadInfo* ptr2 = &ptr->m_tThreadContainer.m_t;
-						ptr2->DoLoopRecord = 0;
-						ptr2->DoLoopPlay = 0;
-						ptr2->StopDispatch = 0;
-						ptr2->RecordShift = 0;
-						ptr->m_bWPCIe = 0;
-						ptr->m_bDisableWakeEvent = 0;
-						m_pContainer = NativeMethods.ConstructCDeviceContainer(ptr, nDeviceGlobalId, unDevNo, OutputSampleRate, SampleRateFineTuning, Gain);
+						CThreadInfo* pThreadInfo = &pBlock->m_tThreadContainer.m_t;
+						pThreadInfo->DoLoopRecord = 0;
+						pThreadInfo->DoLoopPlay = 0;
+						pThreadInfo->StopDispatch = 0;
+						pThreadInfo->RecordShift = 0;
+						pBlock->m_bWPCIe = 0;
+						pBlock->m_bDisableWakeEvent = 0;
+						m_pContainer = NativeMethods.ConstructCDeviceContainer(pBlock, nDeviceGlobalId, unDevNo, OutputSampleRate, SampleRateFineTuning, Gain);
 					}
 					else
 					{
@@ -54,13 +54,13 @@ namespace RecorderGUI
 					// This is set only after the native constructor returns. If it throws, the
 					// finally block frees the raw block; on success the block belongs to
 					// m_pContainer.
-					constructed = true;
+					bConstructed = true;
 				}
 				finally
 				{
-					if (!constructed)
+					if (!bConstructed)
 					{
-						NativeMethods.OperatorDelete((void*)ptr);
+						NativeMethods.OperatorDelete(pBlock);
 					}
 				}
 			}
@@ -288,7 +288,7 @@ namespace RecorderGUI
 		{
 			if (m_pContainer != null)
 			{
-				NativeMethods.OperatorDelete((void*)m_pContainer);
+				NativeMethods.OperatorDelete(m_pContainer);
 				m_pContainer = null;
 			}
 		}
