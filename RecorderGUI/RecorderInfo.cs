@@ -23,7 +23,7 @@ namespace RecorderGUI
         private bool m_bIsRecording;
         private int m_nPreSetRecLen;
         private bool m_bIsOutputToSpeaker;
-        private string m_nInput = "AFIF#1";
+        private string m_strInput = "AFIF#1";
 
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace RecorderGUI
         private const double ACTUAL_8MHZ = 9.216;   // Empirically measured
         private const double ACTUAL_11MHZ = 11.520; // Empirically measured
         private const double ACTUAL_15MHZ = 15.360; // Empirically measured
-        private const double ACTUAL_23MHZ = 23.04;  // Empirically measured
+        private const double ACTUAL_22MHZ = 23.04;  // Empirically measured
 
         private const double MARGIN = 0.048;
         private const double SELECTIVE_COEFFICIENT = 1.2;
@@ -67,10 +67,10 @@ namespace RecorderGUI
 
         public string Input
         {
-            get { return m_nInput; }
+            get { return m_strInput; }
             set
             {
-                m_nInput = value;
+                m_strInput = value;
                 // The self-assignment re-clamps the centre into the new input's range. Acoustic is
                 // then reset to the centre.
                 CenterFrequency = CenterFrequency;
@@ -82,7 +82,7 @@ namespace RecorderGUI
                 string exeFileName = Environment.GetCommandLineArgs()[0];
                 string exePath = Path.Combine(Environment.CurrentDirectory, exeFileName);
                 var configFile = ConfigurationManager.OpenExeConfiguration(exePath);
-                               Gain = Convert.ToDouble(configFile.AppSettings.Settings[m_nInput].Value);
+                Gain = Convert.ToDouble(configFile.AppSettings.Settings[m_strInput].Value);
                 OnPropertyChanged("Input");
 
             }
@@ -132,36 +132,34 @@ namespace RecorderGUI
                 // The half-width is widened by 1.2. For setting 8, 9.216 / 2 × 1.2 = 5.5296,
                 // giving a baseband centre range of 5.5296 to 17.4704 and an FM-IF range of
                 // 58.5296 to 81.4704.
-                double HafBandwidth = GetActualBandwidth(m_nSamplingFrequency) / 2 * SELECTIVE_COEFFICIENT;
+                double dHalfBandwidth = GetActualBandwidth(m_nSamplingFrequency) / 2 * SELECTIVE_COEFFICIENT;
                 // Any input other than these two names uses the 53 to 87 range.
-                if ((m_nInput == "AFIF#1") || (m_nInput == "AFIF#2"))
+                if ((m_strInput == "AFIF#1") || (m_strInput == "AFIF#2"))
                 {
                     // For setting 22 the half-width is 13.824, which exceeds 23 − 13.824, leaving
                     // no valid range. The centre is pinned to 13.824 whatever value is given.
                     if (m_nSamplingFrequency == 22)
                     {
-                        {
-                            m_dCenterFrequency = HafBandwidth;
-                        }
+                        m_dCenterFrequency = dHalfBandwidth;
                     }
                     else
-                    if (value >= HafBandwidth)
-                        if (value <= (MAX_BASEBAND_FREQUENCY - HafBandwidth))
+                    if (value >= dHalfBandwidth)
+                        if (value <= (MAX_BASEBAND_FREQUENCY - dHalfBandwidth))
                             m_dCenterFrequency = value;
                         else
-                            m_dCenterFrequency = (MAX_BASEBAND_FREQUENCY - HafBandwidth);
+                            m_dCenterFrequency = (MAX_BASEBAND_FREQUENCY - dHalfBandwidth);
                     else
-                        m_dCenterFrequency = (HafBandwidth);
+                        m_dCenterFrequency = dHalfBandwidth;
                 }
                 else
                 {
-                    if (value >= (MIN_FMIF_FREQUENCY + HafBandwidth))
-                        if (value <= (MAX_FMIF_FREQUENCY - HafBandwidth))
+                    if (value >= (MIN_FMIF_FREQUENCY + dHalfBandwidth))
+                        if (value <= (MAX_FMIF_FREQUENCY - dHalfBandwidth))
                             m_dCenterFrequency = value;
                         else
-                            m_dCenterFrequency = (MAX_FMIF_FREQUENCY - HafBandwidth);
+                            m_dCenterFrequency = (MAX_FMIF_FREQUENCY - dHalfBandwidth);
                     else
-                        m_dCenterFrequency = MIN_FMIF_FREQUENCY + HafBandwidth;
+                        m_dCenterFrequency = MIN_FMIF_FREQUENCY + dHalfBandwidth;
                     
                 }
 
@@ -210,37 +208,37 @@ namespace RecorderGUI
 
         public void SetTimeFileAndMaxSize(UInt64 FileSizeInBytes, UInt64 MaxSizeInBytes, int nElapsedSeconds)
         {
-            string leftStr;
+            string strFileSize;
             // Sizes under 1 GiB are shown in MiB. For example, 536870912 bytes gives "512.00 MB".
             if (FileSizeInBytes < GIGA_BYTE)
             {
-                leftStr = String.Format("{0:0.00} {1}", FileSizeInBytes / MEGA_BYTE, "MB");
+                strFileSize = String.Format("{0:0.00} {1}", FileSizeInBytes / MEGA_BYTE, "MB");
             }
             else
             {
-                leftStr = String.Format("{0:0.00} {1}", FileSizeInBytes / GIGA_BYTE, "GB");
+                strFileSize = String.Format("{0:0.00} {1}", FileSizeInBytes / GIGA_BYTE, "GB");
             }
 
-            string rightStr;
+            string strMaxSize;
             if (MaxSizeInBytes < GIGA_BYTE)
             {
-                rightStr = String.Format("{0:0.00} {1}", MaxSizeInBytes / MEGA_BYTE, "MB");
+                strMaxSize = String.Format("{0:0.00} {1}", MaxSizeInBytes / MEGA_BYTE, "MB");
             }
             else
             {
-                rightStr = String.Format("{0:0.00} {1}", MaxSizeInBytes / GIGA_BYTE, "GB");
+                strMaxSize = String.Format("{0:0.00} {1}", MaxSizeInBytes / GIGA_BYTE, "GB");
             }
 
             // Hours do not wrap, so 90000 s shows as "25:00:00".
-            string secdStr = string.Format("{0}:{1:D2}:{2:D2}", nElapsedSeconds / 3600, (nElapsedSeconds/60)%60, nElapsedSeconds%60);
-            TimeandFileSize = String.Format("{0} / {1}", secdStr, leftStr);
+            string strElapsed = string.Format("{0}:{1:D2}:{2:D2}", nElapsedSeconds / 3600, (nElapsedSeconds/60)%60, nElapsedSeconds%60);
+            TimeandFileSize = String.Format("{0} / {1}", strElapsed, strFileSize);
 
             // The rate is bandwidth × 4 MiB per second. For setting 4 and 10 GiB free: 10240 /
             // 18.432 ≈ 555 s, shown as 0:09:15.
             int SecondsLeft = (int)(MaxSizeInBytes / ((GetActualBandwidth(m_nSamplingFrequency) * 2 * 2) * MEGA_BYTE));
-            string thirdStr = string.Format("{0}:{1:D2}:{2:D2}", SecondsLeft / 3600, (SecondsLeft / 60) % 60, SecondsLeft % 60);
+            string strTimeLeft = string.Format("{0}:{1:D2}:{2:D2}", SecondsLeft / 3600, (SecondsLeft / 60) % 60, SecondsLeft % 60);
 
-            TimeandFileSizeLeft = String.Format("(Disk space left: {0} / {1})", rightStr, thirdStr);  
+            TimeandFileSizeLeft = String.Format("(Disk space left: {0} / {1})", strMaxSize, strTimeLeft);  
         }       
 
         public String PCIeSpeed
@@ -402,7 +400,7 @@ namespace RecorderGUI
 
                 case 15: return ACTUAL_15MHZ;
 
-                case 22: return ACTUAL_23MHZ;
+                case 22: return ACTUAL_22MHZ;
 
                 default:return 0;
             
