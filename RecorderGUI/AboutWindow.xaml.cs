@@ -55,8 +55,7 @@ namespace RecorderGUI
                 // Build counts days since 1 Jan 2000 and Revision counts two-second steps since
                 // midnight, as with a wildcard AssemblyVersion. For example, Build 5114 with
                 // Revision 21600 gives 1 Jan 2014 12:00.
-                DateTime date = new DateTime(2000, 1, 1).Add(TimeSpan.FromDays(AssemblyVersion.Build)).Add(TimeSpan.FromSeconds(AssemblyVersion.Revision * 2));
-                return date;
+                return new DateTime(2000, 1, 1).Add(TimeSpan.FromDays(AssemblyVersion.Build)).Add(TimeSpan.FromSeconds(AssemblyVersion.Revision * 2));
             }
         }
 
